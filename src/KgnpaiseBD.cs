@@ -117,18 +117,9 @@ namespace KgnpaiseBD
                     return pu;
                 }	
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object pu = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (pu == null)
-                {
-                    return System.DBNull.Value;
-                }
-                else
-                {
-                    return pu;
-                }	
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + this.Message);
             }
             catch (System.Exception ex)
             {
@@ -548,14 +539,9 @@ namespace KgnpaiseBD
                 pDataOUT = pDo;
                 return pv;
             }
-            catch (System.TimeoutException)
+            catch (System.TimeoutException ex)
             {
-                InicializaServer();
-                object[] pD = (object[])pDataIN;
-                object[] pDo;
-                pv = com.EjecutarSQL(pD, out pDo, out  pStError);
-                pDataOUT = pDo;
-                return pv;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + this.Message);
             }
             catch (System.Exception ex)
             {

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using Xunit;
 
 namespace KgnpaiseBD.Tests
@@ -180,6 +182,32 @@ namespace KgnpaiseBD.Tests
                 string error;
                 COMException ex = Assert.Throws<COMException>(() => kgnpaise.EjecutarSQL(new object[] { "select 1" }, out datos, out error));
                 Assert.Equal("Usuario o clave incorrectos", ex.Message);
+            }
+        }
+
+        // Acorta la espera de la respuesta en el canal que Kgnpaise abrió.
+        private static Kgnpaise EsperaUnSegundo(Kgnpaise kgnpaise)
+        {
+            object com = typeof(Kgnpaise).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(kgnpaise);
+            ((IContextChannel)com).OperationTimeout = TimeSpan.FromSeconds(1);
+            return kgnpaise;
+        }
+
+        [Fact]
+        public void SiLaRespuestaNoLlegaATiempoApplyUpdatesYEjecutarSQLNoSeReenvian()
+        {
+            using (Servidor servidor = new Servidor("3000"))
+            using (Kgnpaise actualiza = EsperaUnSegundo(servidor.Conecta()))
+            using (Kgnpaise ejecuta = EsperaUnSegundo(servidor.Conecta()))
+            {
+                int errores;
+                object propios = null;
+                COMException ex = Assert.Throws<COMException>(() => actualiza.AS_ApplyUpdates("prov", "delta", 0, out errores, ref propios));
+                Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+                object datos;
+                string error;
+                ex = Assert.Throws<COMException>(() => ejecuta.EjecutarSQL(new object[] { "update t" }, out datos, out error));
+                Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
             }
         }
     }

@@ -20,22 +20,29 @@ namespace KgnpaiseBD.Tests
             "../../../../stubs/KactusServer/bin/Debug/net48/KactusServer.exe");
 
         public readonly string Puerto;
+        private readonly string demora;
         private Process proceso;
         private readonly List<string> salida = new List<string>();
 
-        public Servidor()
+        public Servidor() : this("0")
+        {
+        }
+
+        // demora: milisegundos que el servidor espera antes de cada respuesta tras el login.
+        internal Servidor(string demora)
         {
             TcpListener libre = new TcpListener(IPAddress.Loopback, 0);
             libre.Start();
             Puerto = ((IPEndPoint)libre.LocalEndpoint).Port.ToString();
             libre.Stop();
+            this.demora = demora;
             Inicia(Clave);
         }
 
         private void Inicia(string clave)
         {
             ProcessStartInfo inicio = new ProcessStartInfo("mono") { RedirectStandardInput = true, RedirectStandardOutput = true };
-            foreach (string argumento in new[] { Programa, Puerto, Usuario, clave })
+            foreach (string argumento in new[] { Programa, Puerto, Usuario, clave, demora })
             {
                 inicio.ArgumentList.Add(argumento);
             }

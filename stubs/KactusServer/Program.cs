@@ -1,6 +1,6 @@
 // Stand-in of the Kactus application server: serves the IKgnpaiseWCF contract over net.tcp,
 // with each answer built from the request, so that KgnpaiseBD's code can run. Not the real server.
-// Uso: mono KactusServer.exe PUERTO USUARIO CLAVE
+// Uso: mono KactusServer.exe PUERTO USUARIO CLAVE [DEMORA]  (DEMORA: milisegundos antes de cada respuesta tras el login)
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -17,6 +17,7 @@ namespace KactusServer
     {
         public static string Usuario;
         public static string Clave;
+        public static int Demora;
 
         private bool sesionIniciada;
         private List<string> proveedores = new List<string>();
@@ -24,6 +25,7 @@ namespace KactusServer
         private void Registra(string llamada)
         {
             Console.WriteLine(llamada);
+            System.Threading.Thread.Sleep(Demora);
             if (!sesionIniciada)
             {
                 throw new FaultException("Sesión no iniciada");
@@ -196,6 +198,7 @@ namespace KactusServer
         {
             KgnpaiseWCF.Usuario = args[1];
             KgnpaiseWCF.Clave = args[2];
+            KgnpaiseWCF.Demora = args.Length > 3 ? int.Parse(args[3]) : 0;
             ServiceHost host = new ServiceHost(typeof(KgnpaiseWCF));
             host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + args[0] + "/KgnpaiseWCF");
             host.Description.Behaviors.Add(new ManejadorFallas());
