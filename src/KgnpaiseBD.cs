@@ -75,7 +75,14 @@ namespace KgnpaiseBD
                 }
                 else
                 {
-                    ((System.ServiceModel.IClientChannel)com).Close();
+                    try
+                    {
+                        ((System.ServiceModel.IClientChannel)com).Close();
+                    }
+                    catch (System.ServiceModel.CommunicationException)
+                    {
+                        ((System.ServiceModel.IClientChannel)com).Abort();
+                    }
                 }
             }
         }
@@ -338,13 +345,13 @@ namespace KgnpaiseBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;;
+                return 1;;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0; ;
+                return 1; ;
             }
             catch (System.Exception ex)
             {

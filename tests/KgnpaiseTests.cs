@@ -28,6 +28,14 @@ namespace KgnpaiseBD.Tests
                 Assert.Equal(0, kgnpaise.ProgramLogin(new object[] { Servidor.Usuario, Servidor.Clave }, out datos, out error));
                 Assert.Equal(new object[] { Servidor.Usuario }, datos);
             }
+            using (Kgnpaise sinServidor = new Kgnpaise())
+            {
+                sinServidor.Set_Appserver("localhost", "1");
+                object datos;
+                string error;
+                Assert.Equal(1, sinServidor.ProgramLogin(new object[] { Servidor.Usuario, Servidor.Clave }, out datos, out error));
+                Assert.NotEmpty(error);
+            }
         }
 
         [Fact]
@@ -158,9 +166,8 @@ namespace KgnpaiseBD.Tests
         {
             using (Servidor servidor = new Servidor())
             using (Kgnpaise primero = servidor.Conecta())
+            using (Kgnpaise segundo = servidor.Conecta())
             {
-                // segundo no se cierra: su canal queda roto por el reinicio.
-                Kgnpaise segundo = servidor.Conecta();
                 servidor.Reinicia(Servidor.Clave);
                 object datos;
                 string error;
