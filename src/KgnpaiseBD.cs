@@ -26,7 +26,7 @@ namespace KgnpaiseBD
    [ProgId("KgnpaiseBD.Kgnpaise")]
    public class Kgnpaise : IKgnpaise, IAppServer, IDisposable
     {
-        private IAppServerService com;
+        private IKgnpaiseWCF com;
         private string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
         private object g_data_in;    
         private object g_data_out;
@@ -49,7 +49,7 @@ namespace KgnpaiseBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            KactusDiscovery.ServiceWrapper<IAppServerService> obj = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB);
+            KactusDiscovery.ServiceWrapper<IKgnpaiseWCF> obj = new KactusDiscovery.ServiceWrapper<IKgnpaiseWCF>(valueA, valueB);
             com = obj.Channel;
         }
 

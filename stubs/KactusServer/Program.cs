@@ -13,7 +13,7 @@ using KgnpaiseBD.ServiceReference;
 namespace KactusServer
 {
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
-    public class KgnpaiseWCF : IAppServerService
+    public class KgnpaiseWCF : IKgnpaiseWCF
     {
         public static string Usuario;
         public static string Clave;
@@ -200,7 +200,7 @@ namespace KactusServer
             KgnpaiseWCF.Clave = args[2];
             KgnpaiseWCF.Demora = args.Length > 3 ? int.Parse(args[3]) : 0;
             ServiceHost host = new ServiceHost(typeof(KgnpaiseWCF));
-            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + args[0] + "/KgnpaiseWCF");
+            host.AddServiceEndpoint(typeof(IKgnpaiseWCF), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + args[0] + "/KgnpaiseWCF");
             host.Description.Behaviors.Add(new ManejadorFallas());
             host.Open();
             Console.WriteLine("listening");

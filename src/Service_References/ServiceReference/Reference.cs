@@ -3,7 +3,7 @@ namespace KgnpaiseBD.ServiceReference {
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
     [System.ServiceModel.ServiceContractAttribute(Namespace="http://kactus", ConfigurationName="ServiceReference.IKgnpaiseWCF", SessionMode=System.ServiceModel.SessionMode.Required)]
-    public interface IAppServerService {
+    public interface IKgnpaiseWCF {
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKgnpaiseWCF/AS_ApplyUpdates", ReplyAction="http://kactus/IKgnpaiseWCF/AS_ApplyUpdatesResponse")]
         [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
