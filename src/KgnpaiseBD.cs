@@ -9,7 +9,7 @@ namespace KgnpaiseBD
    [Guid("5F7700B3-16D6-473D-9B37-941D3B75DA9A")]
    public interface IKgnpaise
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -32,24 +32,24 @@ namespace KgnpaiseBD
         private object g_data_out;
         private string g_Txterror;
 
-        private string g_valueA;
-        private string g_valueB;
+        private string g_servidor;
+        private string g_puerto;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
             {
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
 
-            KactusDiscovery.ServiceWrapper<IKgnpaiseWCF> obj = new KactusDiscovery.ServiceWrapper<IKgnpaiseWCF>(valueA, valueB);
+            KactusDiscovery.ServiceWrapper<IKgnpaiseWCF> obj = new KactusDiscovery.ServiceWrapper<IKgnpaiseWCF>(pStServidor, pStPuerto);
             com = obj.Channel;
         }
 

@@ -6,11 +6,10 @@ namespace KactusDiscovery
     {
         private T channel;
 
-        // valueA: nombre del servidor de aplicaciones Kactus; valueB: puerto TCP.
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
             ChannelFactory<T> factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KgnpaiseWCF"));
+                new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/KgnpaiseWCF"));
             channel = factory.CreateChannel();
         }
 
