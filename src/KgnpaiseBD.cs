@@ -145,7 +145,7 @@ namespace KgnpaiseBD
                 Params = "";
             }
             object[] pD;
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 pD = (object[])Params;
             }
@@ -345,13 +345,13 @@ namespace KgnpaiseBD
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 1;;
+                return 1;
             }
             catch (System.TimeoutException ex)
             {
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 1; ;
+                return 1;
             }
             catch (System.Exception ex)
             {
@@ -477,8 +477,7 @@ namespace KgnpaiseBD
             try
             {
                 object[] pD = (object[])pDataIN;
-                int pv = com.GenerarRMT(pD);
-                return pv;
+                return com.GenerarRMT(pD);
             }
             catch (System.ServiceModel.FaultException ex)
             {
